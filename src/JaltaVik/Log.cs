@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Specialized;
+using System.Configuration;
+using Lleap.Common.Configs;
+using Lleap.Common.Configs.SharedConfigurations;
+using Lleap.Common.Logger;
+using Lleap.Common.Logger.Models;
+using Lleap.Common.Logger.Enums;
+
+namespace JaltaVik
+{
+    public static class Log
+    {
+        private static ILogger _logger = LoggerFactory.Logger(GetLoggerConfiguration());
+        public static string FilePath => _logger.Config.CompleteLoggingFilePath;
+
+        public static void Info(string format)
+        {
+            SendToLogger(format, Array.Empty<object>(), LoggingLevel.Info);
+        }
+
+        public static void Info(string format, params object[] args)
+        {
+            SendToLogger(format, args, LoggingLevel.Info);
+        }
+
+        public static void Info(Exception ex, string message)
+        {
+            SendExceptionToLogger(message, ex, LoggingLevel.Info);
+        }
+
+        public static void Warning(string format)
+        {
+            SendToLogger(format, Array.Empty<object>(), LoggingLevel.Warn);
+        }
+
+        public static void Warning(string format, params object[] args)
+        {
+            SendToLogger(format, args, LoggingLevel.Warn);
+        }
+
+        public static void Warning(Exception ex, string message)
+        {
+            SendExceptionToLogger(message, ex, LoggingLevel.Warn);
+        }
+
+        public static void Error(string format)
+        {
+            SendToLogger(format, Array.Empty<object>(), LoggingLevel.Error);
+            Tools.IsError = true;
+        }
+
+        public static void Error(string format, params object[] args)
+        {
+            SendToLogger(format, args, LoggingLevel.Error);
+            Tools.IsError = true;
+        }
+
+        public static void Error(Exception ex, string message)
+        {
+            SendExceptionToLogger(message, ex, LoggingLevel.Error);
+            Tools.IsError = true;
+        }
+        
+        private static void SendToLogger(string format, object[] args, LoggingLevel level)
+        {
+        }
+
+        private static void SendExceptionToLogger(string message, Exception exception, LoggingLevel level)
+        {
+        }
+
+        private static Lleap.Common.Logger.Models.Configuration GetLoggerConfiguration()
+        {
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+
+            ConfigStore temp = new (null, null);
+            IBaseFolders baseFolders = temp.Build<IBaseFolders>();
+            settings["Logger:LogLocation"] = baseFolders.LogFolder;
+
+            Lleap.Common.Logger.Models.Configuration configuration = new(settings);
+            return configuration;
+        }
+    }
+}
