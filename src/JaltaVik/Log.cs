@@ -6,6 +6,7 @@ using Lleap.Common.Configs.SharedConfigurations;
 using Lleap.Common.Logger;
 using Lleap.Common.Logger.Models;
 using Lleap.Common.Logger.Enums;
+using Serilog.Debugging;
 
 namespace JaltaVik
 {
@@ -64,15 +65,59 @@ namespace JaltaVik
         
         private static void SendToLogger(string format, object[] args, LoggingLevel level)
         {
+            try
+            {
+                switch (level)
+                {
+                    case LoggingLevel.Debug:
+                        _logger.Debug(format, args);
+                        break;
+                    case LoggingLevel.Warn:
+                        _logger.Warn(format, args);
+                        break;
+                    case LoggingLevel.Info:
+                        _logger.Info(format, args);
+                        break;
+                    case LoggingLevel.Error:
+                        _logger.Error(format, args);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                SelfLog.WriteLine($"Failed to write to log. Original Message: {format}, Args: {args}. Logger Error: {ex.Message}");
+            }
         }
 
         private static void SendExceptionToLogger(string message, Exception exception, LoggingLevel level)
         {
+            try
+            {
+                switch (level)
+                {
+                    case LoggingLevel.Debug:
+                        _logger.Debug(message, exception);
+                        break;
+                    case LoggingLevel.Warn:
+                        _logger.Warn(message, exception);
+                        break;
+                    case LoggingLevel.Info:
+                        _logger.Info(message, exception);
+                        break;
+                    case LoggingLevel.Error:
+                        _logger.Error(message, exception);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                SelfLog.WriteLine($"Failed to write to log. Original Message: {message}. Logger Error: {ex.Message}");
+            }
         }
 
         private static Lleap.Common.Logger.Models.Configuration GetLoggerConfiguration()
         {
-            NameValueCollection settings = ConfigurationManager.AppSettings;
+            NameValueCollection settings = new (ConfigurationManager.AppSettings);
 
             ConfigStore temp = new (null, null);
             IBaseFolders baseFolders = temp.Build<IBaseFolders>();

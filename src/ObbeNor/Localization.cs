@@ -1,5 +1,4 @@
 using HtmlAgilityPack;
-using static ObbeNor.Globals;
 
 namespace ObbeNor
 {

@@ -7,6 +7,8 @@ using System;
 using System.Configuration;
 using Serilog;
 using Serilog.Debugging;
+using ILogger = Lleap.Common.Logger.ILogger;
+using Configuration = Lleap.Common.Logger.Models.Configuration;
 
 namespace ObbeNor
 {
@@ -129,19 +131,19 @@ namespace ObbeNor
         }
 
         /// <summary>
-        /// Overwrites the in-memory "Logger:LogLocation" app setting with the configured log folder
-        /// before the logger configuration is built from the app settings.
+        /// Sets "Logger:LogLocation" to the configured log folder in a copy of the app settings, then
+        /// builds the logger configuration from that copy.
         /// </summary>
         private static Configuration GetLoggerConfiguration()
         {
-            var appSettings = ConfigurationManager.AppSettings;
+            var appSettings = new System.Collections.Specialized.NameValueCollection(ConfigurationManager.AppSettings);
 
             var configStore = new ConfigStore();
             var configSettings = configStore.Build<IBaseFolders>();
             var logFolderPath = configSettings.LogFolder;
 
-            // This writes into ConfigurationManager.AppSettings itself, so other readers of that
-            // collection in the same process see the new value.
+            // ConfigurationManager.AppSettings is read-only, so this writes into the copy only, and
+            // other readers of the app settings do not see the value.
             appSettings["Logger:LogLocation"] = logFolderPath;
 
             return new Configuration(appSettings);

@@ -47,6 +47,6 @@ namespace ObbeNor
         /// <summary>
         /// A new command object is created on every read of this property.
         /// </summary>
-        public ICommand SelectManikinInfoCommand => new DelegateCommand(o => { SelectManikinInfo(); });
+        public ICommand SelectManikinInfoCommand => new DelegateCommand(o => { SelectManikinInfo(); }, null);
     }
 }

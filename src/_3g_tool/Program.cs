@@ -23,7 +23,7 @@ namespace _3g_tool
 		/// </summary>
 		static void Main(string[] args)
 		{
-            Console.OutputEncoding = System.Text.Encoding.UTF8;
+            Console.OutputEncoding = new UTF8Encoding(false); // no byte-order mark before the output
 			// At least an address and one command are required; otherwise usage is printed and the
 			// process exits with code 0.
 			if (args.Length < 2)
@@ -174,14 +174,14 @@ namespace _3g_tool
 												},
 												Type = 25
 											}
+										},
+										EapMethod = new JaltaVik.USBWifi.EapMethod
+										{
+											AuthorId = 0,
+											Type = 25,
+											VendorId = 0,
+											VendorType = 0
 										}
-									},
-									EapMethod = new JaltaVik.USBWifi.EapMethod
-									{
-										AuthorId = 0,
-										Type = 25,
-										VendorId = 0,
-										VendorType = 0
 									}
 								}
 							}
@@ -255,7 +255,7 @@ namespace _3g_tool
 				curProfiles.PartOfCaptionName = "";
 
 				//Write back the updated xml and upload
-				var sw = new StringWriter();
+				var sw = new Utf8StringWriter(); // declares utf-8, as the UTF-8 bytes above are read back
 				// Must serialize with the same serializer type used to read, so the element names
 				// match what was deserialized.
 				xsm.Serialize(sw, k); //xml => string (then into bytebuffer below)

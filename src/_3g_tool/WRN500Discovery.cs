@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Threading;
 using JaltaVik;
@@ -7,7 +8,8 @@ namespace _3g_tool
     internal class WRN500Discovery
     {
         /// <summary>
-        /// Tries the fixed bridge-mode addresses first, then the simulator's subnet with host .254;
+        /// Tries the bridge-mode addresses (the WRN500BridgeModeAddresses setting, by default two
+        /// fixed ones) first, then the simulator's subnet with host .254;
         /// returns on the first router that accepts a login.
         /// </summary>
         public static bool TryConnectRouterOfSimulator(IPAddress ipOfSimulator, out IRouter foundRouter, out IRouterData foundRouterData, out bool hasPassword,
@@ -22,7 +24,8 @@ namespace _3g_tool
             CancellationToken cancellationToken = new CancellationToken();
 
             //if there is no dhcp, try these in case the wrn500 is in bridge mode
-            foreach (var ip in new[] { IPAddress.Parse("192.168.1.254"), IPAddress.Parse("192.168.169.254"), IPAddress.Parse(endIpStr) })
+            var bridgeModeIps = Tools.GetAppSettingOrDefault("WRN500BridgeModeAddresses", "192.168.1.254,192.168.169.254");
+            foreach (var ip in (bridgeModeIps + "," + endIpStr).Split(',').Select(IPAddress.Parse))
             {
                 // With timeout 500 each address can cost a port probe plus two login attempts, so
                 // a miss on all three takes several seconds.

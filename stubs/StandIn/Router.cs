@@ -1,0 +1,39 @@
+// Stand-in for the WRN500 router: serves its status page on port 80, with a firmware version and
+// a connection state; every other page is 404.
+using System;
+using System.Net;
+using System.Text;
+
+namespace StandIn
+{
+    static class Router
+    {
+        private const string StatusPage =
+            "<html><body><table>\n<tr><td id=\"Firmware Version\"></td>\n<td >1.0.0</td>\n</tr></table>\n" +
+            "<script>var state_drv = new Array();\nstate_drv[0] ='Connected';\n</script></body></html>\n";
+
+        public static void Run(IPAddress address)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://{address}:80/");
+            listener.Start();
+            Console.WriteLine($"Router stand-in listening on {address}:80");
+            while (true)
+            {
+                var context = listener.GetContext();
+                using (var response = context.Response)
+                {
+                    Console.WriteLine($"GET {context.Request.Url.AbsolutePath}");
+                    if (context.Request.Url.AbsolutePath != "/status.asp")
+                    {
+                        response.StatusCode = 404;
+                        continue;
+                    }
+                    var bytes = Encoding.UTF8.GetBytes(StatusPage);
+                    response.ContentType = "text/html";
+                    response.OutputStream.Write(bytes, 0, bytes.Length);
+                }
+            }
+        }
+    }
+}
