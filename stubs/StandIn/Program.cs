@@ -27,5 +27,22 @@ namespace StandIn
                     return 1;
             }
         }
+
+        /// <summary>
+        /// Answers each request at the prefix until the process is stopped.
+        /// </summary>
+        public static void Serve(string prefix, string banner, Action<HttpListenerContext> answer)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Console.WriteLine(banner);
+            while (true)
+            {
+                var context = listener.GetContext();
+                using (context.Response)
+                    answer(context);
+            }
+        }
     }
 }

@@ -14,26 +14,18 @@ namespace StandIn
 
         public static void Run(IPAddress address)
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://{address}:80/");
-            listener.Start();
-            Console.WriteLine($"Router stand-in listening on {address}:80");
-            while (true)
+            Program.Serve($"http://{address}:80/", $"Router stand-in listening on {address}:80", context =>
             {
-                var context = listener.GetContext();
-                using (var response = context.Response)
+                Console.WriteLine($"GET {context.Request.Url.AbsolutePath}");
+                if (context.Request.Url.AbsolutePath != "/status.asp")
                 {
-                    Console.WriteLine($"GET {context.Request.Url.AbsolutePath}");
-                    if (context.Request.Url.AbsolutePath != "/status.asp")
-                    {
-                        response.StatusCode = 404;
-                        continue;
-                    }
-                    var bytes = Encoding.UTF8.GetBytes(StatusPage);
-                    response.ContentType = "text/html";
-                    response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.StatusCode = 404;
+                    return;
                 }
-            }
+                var bytes = Encoding.UTF8.GetBytes(StatusPage);
+                context.Response.ContentType = "text/html";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            });
         }
     }
 }

@@ -22,29 +22,21 @@ namespace StandIn
         public static void Run(string configurationFile, int port)
         {
             var simulator = new Simulator { configuration = File.ReadAllText(configurationFile) };
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://+:{port}/");
-            listener.Start();
-            Console.WriteLine($"Simulator stand-in listening on port {port}");
-            while (true)
+            Program.Serve($"http://+:{port}/", $"Simulator stand-in listening on port {port}", context =>
             {
-                var context = listener.GetContext();
-                using (var response = context.Response)
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream))
+                    body = reader.ReadToEnd();
+                var call = context.Request.Url.AbsolutePath.Replace("/api/", "");
+                if (!simulator.TryAnswer(call, JArray.Parse(body), out var result))
                 {
-                    string body;
-                    using (var reader = new StreamReader(context.Request.InputStream))
-                        body = reader.ReadToEnd();
-                    var call = context.Request.Url.AbsolutePath.Replace("/api/", "");
-                    if (!simulator.TryAnswer(call, JArray.Parse(body), out var result))
-                    {
-                        response.StatusCode = 404;
-                        continue;
-                    }
-                    var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
-                    response.ContentType = "application/json";
-                    response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.StatusCode = 404;
+                    return;
                 }
-            }
+                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
+                context.Response.ContentType = "application/json";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            });
         }
 
         private bool TryAnswer(string call, JArray args, out object result)
