@@ -17,7 +17,6 @@ namespace Lleap.Common.Configs
 
     public class ConfigStore
     {
-        private readonly string baseFolder;
         private readonly string logFolder;
 
         /// <summary>
@@ -25,8 +24,7 @@ namespace Lleap.Common.Configs
         /// </summary>
         public ConfigStore(string baseFolder = null, string logFolder = null)
         {
-            this.baseFolder = baseFolder ?? AppDomain.CurrentDomain.BaseDirectory;
-            this.logFolder = logFolder ?? Path.Combine(this.baseFolder, "logs");
+            this.logFolder = logFolder ?? Path.Combine(baseFolder ?? AppDomain.CurrentDomain.BaseDirectory, "logs");
         }
 
         public T Build<T>() where T : class
