@@ -86,6 +86,21 @@ namespace _3g_tool.Tests
         }
 
         [Fact]
+        public void SetWifiOnAConfigurationWithNoNetworkConfigAddsOneForTheProfile()
+        {
+            var empty = Path.Combine(Folder, "empty-config.xml");
+            File.WriteAllText(empty, "<?xml version=\"1.0\" encoding=\"utf-8\"?><ComputerConfiguration />");
+            using (new StandIn("simulator", empty, "18443"))
+            {
+                var (exitCode, output) = Run3gTool("127.0.0.1", "set-wifi", "/hostname:localhost", "/ssid:SkillsLab", "/pass:lab-secret");
+
+                Assert.Equal(0, exitCode);
+                Assert.Equal("SkillsLab", JsonReport(output)["wifi-ssid"]);
+                Assert.Equal("SkillsLab auto", HeldConfiguration().profiles.Select(p => p.name + " " + p.connectionMode).Single());
+            }
+        }
+
+        [Fact]
         public void SetWifiWithAUserAddsAPeapProfileAndItsCredentials()
         {
             using (var simulator = StartSimulator())

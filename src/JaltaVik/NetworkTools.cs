@@ -189,7 +189,7 @@ namespace JaltaVik
         /// </summary>
         public static string GetSystemInformation()
         {
-            Process p = new Process() { StartInfo = new ProcessStartInfo() { CreateNoWindow = true, UseShellExecute = false } };
+            using Process p = new Process() { StartInfo = new ProcessStartInfo() { CreateNoWindow = true, UseShellExecute = false } };
             p.StartInfo.FileName = Constants.ExecutingAssemblyPath + Path.DirectorySeparatorChar + "SystemInfo.bat";
             p.StartInfo.RedirectStandardOutput = true;
             p.Start();
@@ -200,7 +200,7 @@ namespace JaltaVik
 
         public static void RouteDelete_24BitNetwork(IPAddress address)
         {
-            Process process = new Process();
+            using Process process = new Process();
 
             process.StartInfo.Verb = "runas";
             process.StartInfo.CreateNoWindow = true;
@@ -227,7 +227,7 @@ namespace JaltaVik
 
         public static void RouteAdd_24BitNetwork(IPAddress destination, IPAddress adapter)
         {
-            Process process = new Process();
+            using Process process = new Process();
 
             process.StartInfo.Verb = "runas";
             process.StartInfo.CreateNoWindow = true;
@@ -252,7 +252,7 @@ namespace JaltaVik
         /// </summary>
         public static string GetMACAddress(IPAddress ip)
         {
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.FileName = "arp";

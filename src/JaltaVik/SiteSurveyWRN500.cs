@@ -52,8 +52,8 @@ namespace JaltaVik
 			HtmlNodeCollection nodes = doc.DocumentNode.SelectNodes("//tr");
 			
 			// A page holding only the two header rows yields an empty list, as does a page with
-			// fewer rows.
-			if (nodes.Count < 2)
+			// fewer rows or none.
+			if (nodes == null || nodes.Count < 2)
 			{
 				return sites;
 			}
@@ -70,7 +70,7 @@ namespace JaltaVik
 
                 // Rows with fewer than seven cells are logged and skipped instead of failing the
                 // whole parse.
-                if (childNodes.Count < 7)
+                if (childNodes == null || childNodes.Count < 7)
 				{
                     Log.Info("There were less than 7 fields in the site: {0}", node.InnerHtml);
 					continue;
@@ -91,9 +91,10 @@ namespace JaltaVik
 				{				
 					foreach (var actionNode in actionNodes)
 					{
-                        // Each input's id and value are stored in page order, and
+                        // Each input's id and value are stored in page order, the value
+                        // percent-escaped for the form body as in Site.CreateDefaultNetwork, and
                         // CreateConnectSubmitString reads them back by index.
-                        site.Submit.Add(new KeyValuePair<string, string>(actionNode.Id, actionNode.Attributes["value"].Value));
+                        site.Submit.Add(new KeyValuePair<string, string>(actionNode.Id, Uri.EscapeDataString(actionNode.Attributes["value"].Value)));
 					}
 					
 					sites.Add(site);

@@ -52,7 +52,7 @@ namespace JaltaVik
 			
 			// Reservation rows begin after the page's first nine rows, so ten rows is the least
 			// that can hold any entry.
-			if (nodes.Count < 10)
+			if (nodes == null || nodes.Count < 10)
 			{
 				return entries;
             }
@@ -67,7 +67,7 @@ namespace JaltaVik
 
                 // The fourth cell is required but not stored; rows with fewer cells are logged and
                 // skipped.
-                if (childNodes.Count < 4)
+                if (childNodes == null || childNodes.Count < 4)
 				{
                     Log.Info("There were less than 4 fields in the staticdhcp entry: {0}", node.InnerHtml);
 					continue;

@@ -84,8 +84,7 @@ namespace JaltaVik
 		///<inheritdocs />
 		public void SetDefault()
 		{
-			// connectionState is not reset, so a value from an earlier parse stays after
-			// SetDefault.
+			this.connectionState = null;
 			this.firmwareVersion = "";
 			this.requiresRestart = false;
 		}

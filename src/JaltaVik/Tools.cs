@@ -166,7 +166,7 @@ namespace JaltaVik
 
         /// <summary>
         /// Returns true when every process exited within 10 seconds; GetProcessById throws for a
-        /// gone pid rather than returning null.
+        /// gone pid rather than returning null, and such a pid is passed over.
         /// </summary>
         public static bool KillProcesses(List<int> pids)
         {
@@ -174,13 +174,30 @@ namespace JaltaVik
             foreach (var pid in pids)
             {
                 Log.Info("KillProcesses: {0}", pid);
-                var process = Process.GetProcessById(pid);
+                Process process;
+                try
+                {
+                    process = Process.GetProcessById(pid);
+                }
+                catch (ArgumentException)
+                {
+                    Log.Info("Process {0} has already exited", pid);
+                    continue;
+                }
                 if (process == null)
                 {
                     Log.Info("Unable to get the process to kill");
                     return true;
                 }
-                process.Kill();
+                try
+                {
+                    process.Kill();
+                }
+                catch (InvalidOperationException)
+                {
+                    Log.Info("Process {0} has already exited", pid);
+                    continue;
+                }
                 if (!process.WaitForExit(10000))
                 {
                     Log.Info("Failed to kill process {0}", process.Id);

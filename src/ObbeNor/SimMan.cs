@@ -350,7 +350,7 @@ namespace ObbeNor
                 string stringOfData =
 "<?xml version=\"1.0\"?><ComputerConfiguration><ComputerName>{0}</ComputerName></ComputerConfiguration>";
 
-                var profile = string.Format(stringOfData, manikinName);
+                var profile = string.Format(stringOfData, System.Security.SecurityElement.Escape(manikinName));
                 Log.Info("Applying profile '{0}'", profile);
 
                 await client.SetNetworkConfiguration(profile);

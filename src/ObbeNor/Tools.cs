@@ -196,7 +196,7 @@ namespace ObbeNor
 
         /// <summary>
         /// Kills each process and waits up to 10 s for it. Returns false if any did not exit in
-        /// that time.
+        /// that time; one that has already exited on its own is passed over.
         /// </summary>
         public static bool KillProcesses(List<int> pids)
         {
@@ -204,9 +204,18 @@ namespace ObbeNor
             foreach (var item in pids)
             {
                 Log.Info("KillProcesses: {0}", item);
-                // GetProcessById throws for an id that is no longer running, so the loop stops
-                // with an exception rather than reaching the null check.
-                Process process = Process.GetProcessById(item);
+                // GetProcessById throws for an id that is no longer running, and Kill for a
+                // process that exited after it was found.
+                Process process;
+                try
+                {
+                    process = Process.GetProcessById(item);
+                }
+                catch (ArgumentException)
+                {
+                    Log.Info("Process {0} has already exited", item);
+                    continue;
+                }
                 // illegal?
                 if (process == null)
                 {
@@ -215,7 +224,15 @@ namespace ObbeNor
                 }
 
                 // Kill
-                process.Kill();
+                try
+                {
+                    process.Kill();
+                }
+                catch (InvalidOperationException)
+                {
+                    Log.Info("Process {0} has already exited", item);
+                    continue;
+                }
 
                 if (!process.WaitForExit(10000))
                 {

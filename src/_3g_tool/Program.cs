@@ -207,6 +207,8 @@ namespace _3g_tool
 				//If none has, create that list (need it for future compatibility)
 				if (k.NetworkConfig == null)
 					k.NetworkConfig = new List<JaltaVik.USBWifi.NetworkConfigStruct>();
+				if (k.NetworkConfig.Count == 0)
+					k.NetworkConfig.Add(new JaltaVik.USBWifi.NetworkConfigStruct());
 				// Ends up as the last entry with a non-empty profile list, or the first entry if
 				// none has profiles; new profiles are added there.
 				JaltaVik.USBWifi.NetworkConfigStruct curProfiles = null;
@@ -244,7 +246,6 @@ namespace _3g_tool
 				// An empty SSID adds no profile but still demotes all existing ones to manual.
 				if (!found && !string.IsNullOrEmpty(ssid))
 				{
-					// curProfiles is null when NetworkConfig is empty, and then this line throws.
 					if (curProfiles.WLANProfile == null)
 						curProfiles.WLANProfile = new List<JaltaVik.USBWifi.WLANProfile>();
 					curProfiles.WLANProfile.Add(profile);
