@@ -40,6 +40,9 @@ namespace StandIn
             while (true)
             {
                 var context = listener.GetContext();
+                // One connection per request: Mono's listener now and then answers a kept-alive
+                // connection's next request with bytes that the client can't read.
+                context.Response.KeepAlive = false;
                 using (context.Response)
                     answer(context);
             }
