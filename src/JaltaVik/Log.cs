@@ -119,8 +119,8 @@ namespace JaltaVik
         {
             NameValueCollection settings = new (ConfigurationManager.AppSettings);
 
-            ConfigStore temp = new (null, null);
-            IBaseFolders baseFolders = temp.Build<IBaseFolders>();
+            ConfigStore configStore = new (null, null);
+            IBaseFolders baseFolders = configStore.Build<IBaseFolders>();
             settings["Logger:LogLocation"] = baseFolders.LogFolder;
 
             Lleap.Common.Logger.Models.Configuration configuration = new(settings);

@@ -93,12 +93,12 @@ namespace JaltaVik
 			get {
 				var desc = new List<string>();
                 desc.Add("StaticDhcpEntries:" + this.entries.Count.ToString());
-				foreach (var site in this.entries)
+				foreach (var entry in this.entries)
 				{
 					desc.Add(string.Format("StaticDhcpEntry: {0} {1} {2}", 
-						site.IP, 
-						site.MAC, 
-						site.Comment
+						entry.IP, 
+						entry.MAC, 
+						entry.Comment
                    ));
                 }
 				 

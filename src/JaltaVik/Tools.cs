@@ -111,12 +111,12 @@ namespace JaltaVik
                 }
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
-                    byte[] tmp = new byte[4096];
-                    int length = fs.Read(tmp, 0, tmp.Length);
+                    byte[] buffer = new byte[4096];
+                    int length = fs.Read(buffer, 0, buffer.Length);
                     while (length > 0)
                     {
-                        ms.Write(tmp, 0, length);
-                        length = fs.Read(tmp, 0, tmp.Length);
+                        ms.Write(buffer, 0, length);
+                        length = fs.Read(buffer, 0, buffer.Length);
                     }
                 }
                 data = ms.ToArray();
@@ -170,7 +170,7 @@ namespace JaltaVik
         /// </summary>
         public static bool KillProcesses(List<int> pids)
         {
-            bool result = false;
+            bool killFailed = false;
             foreach (var pid in pids)
             {
                 Log.Info("KillProcesses: {0}", pid);
@@ -201,12 +201,12 @@ namespace JaltaVik
                 if (!process.WaitForExit(10000))
                 {
                     Log.Info("Failed to kill process {0}", process.Id);
-                    result = true;
+                    killFailed = true;
                     continue;
                 }
                 Log.Info("Killed process: {0}", process.Id);
             }
-            return !result;
+            return !killFailed;
         }
 
         /// <summary>

@@ -110,13 +110,13 @@ namespace _3g_tool
 			// router.
 			if (com.IsWifiAvailable().Result)
 			{
-				var all = com.GetNetworkConfiguration().Result;
+				var configurationXml = com.GetNetworkConfiguration().Result;
 				// An empty configuration aborts the whole set, including the trailing report.
-				if (String.IsNullOrEmpty(all))
+				if (String.IsNullOrEmpty(configurationXml))
 					return;
 
 				var xsm = new XmlSerializer(typeof(JaltaVik.USBWifi.ComputerConfiguration)); //NOTE: has to be this namespace
-				var k = (JaltaVik.USBWifi.ComputerConfiguration)xsm.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(all)));
+				var configuration = (JaltaVik.USBWifi.ComputerConfiguration)xsm.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(configurationXml)));
 
 				// A non-empty user, or the simulation switch anywhere on the command line, selects
 				// WPA2 with PEAP (EAP 25) over MS-CHAPv2 (EAP 26); otherwise WPA2-PSK.
@@ -205,15 +205,15 @@ namespace _3g_tool
 
 				//Find the network config object that has the WLANProfile list
 				//If none has, create that list (need it for future compatibility)
-				if (k.NetworkConfig == null)
-					k.NetworkConfig = new List<JaltaVik.USBWifi.NetworkConfigStruct>();
-				if (k.NetworkConfig.Count == 0)
-					k.NetworkConfig.Add(new JaltaVik.USBWifi.NetworkConfigStruct());
+				if (configuration.NetworkConfig == null)
+					configuration.NetworkConfig = new List<JaltaVik.USBWifi.NetworkConfigStruct>();
+				if (configuration.NetworkConfig.Count == 0)
+					configuration.NetworkConfig.Add(new JaltaVik.USBWifi.NetworkConfigStruct());
 				// Ends up as the last entry with a non-empty profile list, or the first entry if
 				// none has profiles; new profiles are added there.
 				JaltaVik.USBWifi.NetworkConfigStruct curProfiles = null;
 				bool found = false;
-				foreach (var proconfig in k.NetworkConfig)
+				foreach (var proconfig in configuration.NetworkConfig)
 				{
 					// The first entry is always taken as a fallback, so an entry with profiles
 					// later in the list replaces it.
@@ -259,11 +259,11 @@ namespace _3g_tool
 				var sw = new Utf8StringWriter(); // declares utf-8, as the UTF-8 bytes above are read back
 				// Must serialize with the same serializer type used to read, so the element names
 				// match what was deserialized.
-				xsm.Serialize(sw, k); //xml => string (then into bytebuffer below)
-				all = sw.ToString();
+				xsm.Serialize(sw, configuration); //xml => string (then into bytebuffer below)
+				configurationXml = sw.ToString();
 				// Waits at most 20 s; a timeout or a false result is not checked, and the steps
 				// below run anyway.
-				com.SetNetworkConfiguration(all).Wait(wifiLongTimeoutMs);
+				com.SetNetworkConfiguration(configurationXml).Wait(wifiLongTimeoutMs);
 
 				//If we are using PEAP, we need to store the username/pass. (login is sent each time).
 				if (isEnterprise)
