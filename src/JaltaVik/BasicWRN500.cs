@@ -180,8 +180,7 @@ namespace JaltaVik
             list.Add("Action="); // Don't care
             // Send submit form
             
-            string result = string.Join("&", list.ToArray());
-            return result;
+            return string.Join("&", list.ToArray());
         }
     }
 }

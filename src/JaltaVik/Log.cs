@@ -123,8 +123,7 @@ namespace JaltaVik
             IBaseFolders baseFolders = configStore.Build<IBaseFolders>();
             settings["Logger:LogLocation"] = baseFolders.LogFolder;
 
-            Lleap.Common.Logger.Models.Configuration configuration = new(settings);
-            return configuration;
+            return new(settings);
         }
     }
 }

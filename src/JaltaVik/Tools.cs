@@ -28,8 +28,7 @@ namespace JaltaVik
             var obj = AppSettings[settingName];
             if (obj == null)
                 return defaultValue;
-            var t = typeof(T);
-            return (T)Convert.ChangeType(obj, t);
+            return (T)Convert.ChangeType(obj, typeof(T));
         }
 
         /// <summary>
@@ -40,8 +39,7 @@ namespace JaltaVik
             var obj = AppSettings[settingName];
             if (obj == null)
                 return default(T);
-            var t = typeof(T);
-            return (T)Convert.ChangeType(obj, t);
+            return (T)Convert.ChangeType(obj, typeof(T));
         }
 
         private const string NewLine = "£";

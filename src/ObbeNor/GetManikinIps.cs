@@ -165,14 +165,10 @@ namespace ObbeNor
         {
             get
             {
-                SortedList<string, IPAddress> tmp;
-
                 lock (listLock)
                 {
-                    tmp = new SortedList<string, IPAddress>(ComputerList);
+                    return new SortedList<string, IPAddress>(ComputerList);
                 }
-
-                return tmp;
             }
         }
 

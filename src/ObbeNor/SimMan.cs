@@ -195,8 +195,7 @@ namespace ObbeNor
         {
             try
             {
-                var result = await client.SetRemoteAccess(pass);
-                return result;
+                return await client.SetRemoteAccess(pass);
             }
             catch
             {

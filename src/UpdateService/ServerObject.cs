@@ -93,7 +93,6 @@ namespace UpdateService
         /// </summary>
         internal string GetSOMImageVersion()
         {
-            var text = "1.0.0/1.0.1";
             try
             {
                 var sr = new StreamReader("c:\\SimMan3GImageVer.txt");
@@ -101,14 +100,14 @@ namespace UpdateService
                 sr.Close();
                 // Regex.Match throws on a null line (empty file), which is caught and gives the
                 // default.
-                var match = System.Text.RegularExpressions.Regex.Match(line, "^ver (.*)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                var match = Regex.Match(line, "^ver (.*)$", RegexOptions.IgnoreCase);
                 if (match.Success)
                     return match.Groups[1].ToString();
                 return line;
             }
             catch (Exception)
             {
-                return text;
+                return "1.0.0/1.0.1";
             }
         }
 

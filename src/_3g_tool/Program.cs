@@ -275,7 +275,6 @@ namespace _3g_tool
 						var settings = new System.Xml.XmlWriterSettings();
 						settings.Indent = true;
 						settings.Encoding = new System.Text.UTF8Encoding(false);
-						var outStr = "";
 						using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(ms, settings))
 						{
 							// Begin writing.
@@ -314,10 +313,9 @@ namespace _3g_tool
 							writer.WriteEndElement();
 							writer.WriteEndDocument();
 						}
-						outStr = Encoding.UTF8.GetString(ms.ToArray());
 						// Credentials are stored per SSID, so this must follow the profile upload
 						// that creates that SSID.
-						com.SetNetworkEAPUserData(ssid, outStr).Wait(wifiLongTimeoutMs);
+						com.SetNetworkEAPUserData(ssid, Encoding.UTF8.GetString(ms.ToArray())).Wait(wifiLongTimeoutMs);
 					}
 				}
 
