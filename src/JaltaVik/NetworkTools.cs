@@ -114,8 +114,7 @@ namespace JaltaVik
             }
             catch (SocketException e)
             {
-                // SocketError.WouldBlock
-                if (e.ErrorCode != 10035)
+                if (e.ErrorCode != (int)SocketError.WouldBlock)
                 {
                     socket.Close();
                     return false;

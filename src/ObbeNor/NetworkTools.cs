@@ -58,9 +58,9 @@ namespace ObbeNor
             }
             catch (SocketException ex)
             {
-                // 10035 is the Winsock "would block" code, meaning the connect is still in
-                // progress. Any other socket error counts as closed.
-                if (ex.ErrorCode != 10035)
+                // "Would block" means the connect is still in progress. Any other socket error
+                // counts as closed.
+                if (ex.ErrorCode != (int)SocketError.WouldBlock)
                 {
                     socket.Close();
                     return false;
