@@ -218,10 +218,10 @@ namespace JaltaVik
             process.WaitForExit(5000);
             // Output is read only after the 5 second wait; a command that fills its output pipe
             // first can make the wait run to its limit.
-            string result = process.StandardError.ReadToEnd();
+            string error = process.StandardError.ReadToEnd();
             string output = process.StandardOutput.ReadToEnd();
             Log.Info("Deleting IP route: {0} {1} --> {2}", process.StartInfo.FileName,
-                process.StartInfo.Arguments, output + result);
+                process.StartInfo.Arguments, output + error);
         }
 
         public static void RouteAdd_24BitNetwork(IPAddress destination, IPAddress adapter)
@@ -240,9 +240,9 @@ namespace JaltaVik
             process.StartInfo.StandardOutputEncoding = Encoding.ASCII;
             process.Start();
             process.WaitForExit(5000);
-            string result = process.StandardError.ReadToEnd();
+            string error = process.StandardError.ReadToEnd();
             string output = process.StandardOutput.ReadToEnd();
-            Log.Info("Adding IP route: {0} {1} --> {2}", process.StartInfo.FileName, process.StartInfo.Arguments, output + result);
+            Log.Info("Adding IP route: {0} {1} --> {2}", process.StartInfo.FileName, process.StartInfo.Arguments, output + error);
         }
 
         /// <summary>
